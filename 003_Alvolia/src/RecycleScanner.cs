@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Setup;
+using Shell32;
+using Util;
+
+namespace Alvolia
+{
+    /// <summary>
+    /// Lists what is in the shell recycle bin, sizes each item, and empties the bin through the
+    /// shell. No counts items for this scan and is reset by Delete and Clear.
+    /// </summary>
+    public class RecycleScanner : Scanner
+    {
+        public int No;
+        private long totalSize;
+        private FileDetail fileDetailHandler;
+        private readonly List<LocalRecords> records = new List<LocalRecords>();
+        public List<FileItem> Items = new List<FileItem>();
+
+        /// <summary>
+        /// Lock-free add and remove: the handler list is rebuilt and swapped in only if no other
+        /// thread changed it in the meantime, otherwise the loop retries with the newer value.
+        /// </summary>
+        public event FileDetail ScanFileChanged
+        {
+        	add
+        	{
+        		FileDetail fileDetail = this.fileDetailHandler;
+        		FileDetail fileDetail2;
+        		do
+        		{
+        			fileDetail2 = fileDetail;
+        			FileDetail value2 = (FileDetail)Delegate.Combine(fileDetail2, value);
+        			fileDetail = Interlocked.CompareExchange<FileDetail>(ref this.fileDetailHandler, value2, fileDetail2);
+        		}
+        		while (fileDetail != fileDetail2);
+        	}
+        	remove
+        	{
+        		FileDetail fileDetail = this.fileDetailHandler;
+        		FileDetail fileDetail2;
+        		do
+        		{
+        			fileDetail2 = fileDetail;
+        			FileDetail value2 = (FileDetail)Delegate.Remove(fileDetail2, value);
+        			fileDetail = Interlocked.CompareExchange<FileDetail>(ref this.fileDetailHandler, value2, fileDetail2);
+        		}
+        		while (fileDetail != fileDetail2);
+        	}
+        }
+
+        /// <summary>
+        /// Returns false only when an ItemCollected handler asks to stop. Any shell or COM failure
+        /// is logged and still reported as a finished scan, with whatever items were already
+        /// gathered.
+        /// </summary>
+        public override bool Analyse()
+        {
+            base.Analyse();
+            try
+            {
+                Folder folder = GetRecycleBinFolder();
+                FolderItems items = folder.Items();
+                string text = string.Empty;
+                // Items, No, totalSize and records are not reset here, so calling Analyse twice
+                // without Clear or Delete adds the bin's contents a second time.
+                foreach (FolderItem2 folderItem in items)
+                {
+                    text = folderItem.Path;
+                    long num = GetItemSize(folderItem);
+                    FileItem item = new FileItem(text, num, folderItem.IsFolder);
+                    Items.Add(item);
+                    No++;
+                    // Stopping at this point leaves the current item in Items and counted in No,
+                    // but not added to records or totalSize.
+                    if (!OnItemCollected(No))
+                    {
+                        return false;
+                    }
+                    if (fileDetailHandler != null)
+                    {
+                        fileDetailHandler(No);
+                        // Pauses 10 ms per item, but only when a ScanFileChanged handler is
+                        // attached, so a bin with 500 items costs at least 5 seconds.
+                        Thread.Sleep(10);
+                    }
+                    totalSize += num;
+                    LocalRecords item2 = new LocalRecords(ToString(), text);
+                    records.Add(item2);
+                }
+                // Release is skipped if an exception happens during the loop above.
+                Marshal.ReleaseComObject(folder);
+                Helper.WriteLog(string.Format("Items: {0}", Count));
+            }
+            catch (Exception ex)
+            {
+                Logger.Write("RecycleScanner.Analyse", ex.Message);
+            }
+            return true;
+        }
+        /// <summary>
+        /// A file, or a folder the shell reports as non-zero, is measured on disk. Otherwise the
+        /// shell's own size is used, and if that is missing the folder's children are summed
+        /// recursively. Links always count as 0, and any failure yields 0 or the partial sum.
+        /// </summary>
+        private long GetItemSize(FolderItem item)
+        {
+            try
+            {
+                // A folder path makes FileInfo.Length throw, so a folder with a non-zero shell
+                // size lands in the catch and returns 0.
+                if (!item.IsFolder || item.Size != 0L)
+                {
+                    FileInfo fileInfo = new FileInfo(item.Path);
+                    return fileInfo.Length;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                return 0L;
+            }
+            long num = 0L;
+            try
+            {
+                if (item.IsLink)
+                {
+                    return 0L;
+                }
+                if (item.Type.ToLower().Contains("folder") || item.Type.ToLower().Contains("file") || item.Size > 0L)
+                {
+                    return item.Size;
+                }
+                foreach (FolderItem2 folderItem in ((Folder)item.GetFolder).Items())
+                {
+                    num += GetItemSize(folderItem);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            return num;
+        }
+        /// <summary>
+        /// Late-bound Shell.Application is asked for the shell namespace with special folder id 10,
+        /// the recycle bin.
+        /// </summary>
+        private Folder GetRecycleBinFolder()
+        {
+            Type typeFromProgID = Type.GetTypeFromProgID("Shell.Application");
+            object obj = Activator.CreateInstance(typeFromProgID);
+            return (Folder)typeFromProgID.InvokeMember("NameSpace", BindingFlags.InvokeMethod, null, obj, new object[]
+            {
+                10
+            });
+        }
+        public override int Count { get { return No; } }
+        /// <summary>
+        /// Always returns 0 and clears the count and records, even if emptying failed. Items and
+        /// totalSize are left as they are.
+        /// </summary>
+        public override int Delete()
+        {
+            try
+            {
+                // No drive path, so the bin is emptied on all drives, with no prompt, progress
+                // window or sound. A non-zero HRESULT falls back to removing the system drive's
+                // recycle folder through cmd.
+                uint num = (uint)RecycleScanner.SHEmptyRecycleBin(IntPtr.Zero, null, RecycleFlags.NoConfirmation | RecycleFlags.NoProgressUI | RecycleFlags.NoSound);
+                if (num != 0u)
+                {
+                    Logger.Write(string.Format("ShEmptyRecycleBin: Error {0}", Convert.ToString(num)), false);
+                    ProcessStartInfo startInfo = new ProcessStartInfo
+                    {
+                        Arguments = "/C RD /S /Q %systemdrive%\\$Recycle.bin",
+                        FileName = "cmd.exe",
+                        CreateNoWindow = true
+                    };
+                    try
+                    {
+                        using (Process process = Process.Start(startInfo))
+                        {
+                            // Waits with no timeout, so Delete blocks until the command exits.
+                            process.WaitForExit();
+                        }
+                        RecycleScanner.SHUpdateRecycleBinIcon();
+                        Logger.Write("ShEmptyRecycleBin2: OK", false);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Write("ShEmptyRecycleBin2: Error " + ex.Message, ex.StackTrace);
+                    }
+                }
+            }
+            catch (AccessViolationException ex2)
+            {
+                Logger.Write("Oprezno... iznimka", ex2.Message);
+            }
+            No = 0;
+            records.Clear();
+            return 0;
+        }
+        public static string GetSerializeName { get { return SerializeName(Helper.DocumentsFolder, "RECYCLEBIN.SER"); } }
+        public override string SerializeFileName { get { return GetSerializeName; } }
+        public override List<LocalRecords> Rezultati { get { return records; } }
+        public override void Clear()
+        {
+            base.Clear();
+            No = 0;
+        }
+        public override string ToString()
+        {
+            return "RECYCLEBIN";
+        }
+        public delegate void FileDetail(int count);
+        /// <summary>
+        /// The values match the SHERB_ flags that SHEmptyRecycleBin expects.
+        /// </summary>
+        [Flags]
+        private enum RecycleFlags : uint
+        {
+            NoConfirmation = 0x1,
+            NoProgressUI = 0x2,
+            NoSound = 0x4
+        }
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        public static extern int SHQueryRecycleBin([MarshalAs(UnmanagedType.LPTStr)] string pszRootPath, ref SHQUERYRBINFO pSHQueryRBInfo);
+        [DllImport("Shell32.dll")]
+        private static extern int SHEmptyRecycleBin(IntPtr hwnd, string sDrivePath, RecycleFlags dwFlags);
+        [DllImport("Shell32.dll")]
+        private static extern IntPtr SHUpdateRecycleBinIcon();
+        /// <summary>
+        /// Pack = 1 matches the packed layout the native call expects. cbSize must be set to the
+        /// struct size before calling.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
+        public struct SHQUERYRBINFO
+        {
+            public int cbSize;
+            public ulong i64Size;
+            public ulong i64NumItems;
+        }
+    }
+}
