@@ -4,6 +4,7 @@ namespace Alvolia.Manager
 
 using Setup;
 using Util;
+using CryptoTools = Util.CryptoTools;
     using System;
     using System.IO;
     using System.Collections.Generic;
@@ -126,6 +127,10 @@ using Util;
                 database.Open();
 
                 var command = new SQLiteCommand("CREATE TABLE Data(ID INTEGER PRIMARY KEY,Title,Login,Email,Password,Url,About,CreateDate INTEGER,ChangeDate INTEGER,DataId,UserfieldId,PassfieldId)", database);
+                command.ExecuteNonQuery();
+                command.CommandText = "ALTER TABLE Data ADD COLUMN isCategory";
+                command.ExecuteNonQuery();
+                command.CommandText = "CREATE TABLE 'Groups'(ID INTEGER PRIMARY KEY,Name,Email DEFAULT '',PassOk DEFAULT 0,ParentId,IsCategory,DataId)";
                 command.ExecuteNonQuery();
 
                 foreach (var category in _categorys)
@@ -364,6 +369,7 @@ using Util;
             }
             catch (Exception)
             {
+                _activeDatabaseFile = file;
                 Close(skipInfo, false);
                 return password == String.Empty;
             }
@@ -682,8 +688,9 @@ using Util;
             if (categoryId == _deletedId)
                 return true;
 
-            _command.CommandText = string.Format("SELECT DataId FROM 'Groups' WHERE id={0}",categoryId);
-            var dataID = _command.ExecuteScalar();
+            object dataID;
+            using (var cmd = new SQLiteCommand(string.Format("SELECT DataId FROM 'Groups' WHERE id={0}",categoryId), _database))
+                dataID = cmd.ExecuteScalar();
             try
             {
                 return IsDeleted(Convert.ToInt32(dataID));
