@@ -162,14 +162,14 @@ namespace Alvolia
 			}
 		}
 		/// <summary>
-		/// Adds the raw values, so unscanned -1 entries are included. For example -1 and 1 with the
-		/// rest 0 sum to 0 and count as "nothing found".
+		/// True when the scanned categories found nothing. As in TotalSum, unscanned (-1) categories
+		/// count as 0, and a report with nothing scanned has found nothing either way: false.
 		/// </summary>
 		public bool NothingFound
 		{
 			get
 			{
-				return this.userPassCount + this.browserCount + this.profileCount + this.imHistCount + this.cookieCount + this.localFilesCount == 0;
+				return this.TotalSum == "0";
 			}
 		}
 		public bool Save(PrivacyEngine engine)

@@ -265,12 +265,20 @@ public class ScannerTests
         Assert.Equal(Helper.NoInfo, report.SumImHist);
         Assert.Equal(report.SumLocalFiles, report.TotalSum);
         Assert.False(report.NothingScanned);
+        Assert.Equal(report.TotalSum == "0", report.NothingFound);
+        SetValues(RunMru);
+        engine.RunHistScanner.Scan();
+        engine.WindowsMediaScanner.Scan();
+        Assert.True(engine.RunHistScanner.Count + engine.WindowsMediaScanner.Count == 0);
+        Assert.True(new ScanReport(path).Save(engine));
+        Assert.True(new ScanReport(path).NothingFound);
         Assert.True(report.LastScanDate > DateTime.Now.AddMinutes(-5));
 
         var missing = new ScanReport(Path.Combine(NewFolder(), "none.rpt"));
         Assert.True(missing.NothingScanned);
         Assert.Equal(Helper.NoInfo, missing.TotalSum);
         Assert.Equal(Helper.NoInfo, missing.SumLocalFiles);
+        Assert.False(missing.NothingFound);
     }
 
     [Fact]

@@ -106,6 +106,16 @@ public class SetupTests
         Assert.Equal(14, seen.TrialWillLastDays);
         Assert.Equal(2, seen.TrialDelay);
 
+        // The main reply has more than 7 fields: nothing changes and no callback runs.
+        LabelSetup.BackofficeLink = MainLink;
+        backoffice = new Backoffice("key");
+        var kept = backoffice.RemoteConfig();
+        kept.TrialWillLastDays = 99;
+        seen = null;
+        backoffice.TrialSaveConfigParams(new Action<LabelConfig>(c => seen = c));
+        Assert.Null(seen);
+        Assert.Equal(99, kept.TrialWillLastDays);
+
         LabelSetup.BackofficeLink = DeadLink;
         backoffice = new Backoffice("key");
         var config = backoffice.RemoteConfig();
