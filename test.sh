@@ -12,4 +12,9 @@ python3 stubs/backoffice/server.py --port 18018 2>/dev/null & main=$!
 python3 stubs/backoffice/server.py --port 18019 --trial stubs/backoffice/trial.txt 2>/dev/null & trial=$!
 trap 'kill $main $trial' EXIT
 sleep 1
-xvfb-run -a mono "$runner" tests/Security.Tests/bin/Release/net48/Security.Tests.dll -noshadow
+set +e
+xvfb-run -a mono "$runner" tests/Security.Tests/bin/Release/net48/Security.Tests.dll -noshadow 2>&1 | tee "$HOME/xunit.log"
+rc=${PIPESTATUS[0]}
+read -r total errors failed skipped < <(grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+' "$HOME/xunit.log" | tr -c '0-9\n' ' ')
+echo "$((${total:-0} - ${errors:-0} - ${failed:-0} - ${skipped:-0})) passed, $((${errors:-0} + ${failed:-0})) failed, ${skipped:-0} skipped"
+exit $rc
