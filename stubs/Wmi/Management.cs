@@ -38,7 +38,6 @@ namespace System.Management
                     return new[] { new ManagementObject(new Dictionary<string, object>
                     {
                         { "Manufacturer", Dmi("board_vendor") },
-                        { "Product", Dmi("board_name") },
                         { "SerialNumber", Dmi("board_serial") }
                     }) };
                 case "Win32_DiskDrive":

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using DalleTec.UI;
 using Microsoft.Win32;
@@ -81,9 +82,14 @@ public class SetupTests
         using (var client = listener.AcceptTcpClient())
         {
             var stream = client.GetStream();
+            // The whole request is read before the reply, so closing leaves nothing unread.
             var buffer = new byte[8192];
-            Thread.Sleep(200);
-            stream.Read(buffer, 0, buffer.Length);
+            var request = new StringBuilder();
+            int end;
+            do request.Append(Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+            while ((end = request.ToString().IndexOf("\r\n\r\n")) < 0
+                   || request.Length < end + 4 + int.Parse(Regex.Match(request.ToString(), @"Content-Length: (\d+)", RegexOptions.IgnoreCase).Groups[1].Value));
+            Assert.Contains("|key|", request.ToString());
             var reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 13\r\n\r\nfresh|||about");
             stream.Write(reply, 0, reply.Length);
             Assert.True(called.WaitOne(20000));
