@@ -288,7 +288,10 @@ public class ScannerTests
         var engine = new PrivacyEngine();
         engine.RunHistScanner.Scan();
         engine.RunHistScanner.Serialize();
-        Assert.Equal(RunHistScanner.GetSerializeName, ViewRecords.GetFileName(ViewRecords.ScannerType.RunHistScanner));
+        // Each type's file is the one its scanner serializes to: Serialize makes it, Save replaces it.
+        foreach (ViewRecords.ScannerType type in Enum.GetValues(typeof(ViewRecords.ScannerType)))
+            if (type != ViewRecords.ScannerType.Unknown)
+                Assert.Equal(((Scanner)typeof(PrivacyEngine).GetProperty(type.ToString()).GetValue(engine)).SerializeFileName, ViewRecords.GetFileName(type));
         ViewRecords.LoadFromFile(ViewRecords.ScannerType.RunHistScanner);
         Assert.True(ViewRecords.Save(engine));
         ViewRecords.RunHistScannerList = null;
