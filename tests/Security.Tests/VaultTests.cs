@@ -70,8 +70,9 @@ public class VaultTests
         var mail = db.AddCategory("Mail", "mail logins", 0);
         var work = db.AddCategory("Work", "work logins", mail);
         Assert.True(mail > 0 && work > mail);
-        Assert.Equal(new[] { "Logins", "Mail", "Work" }, db.Categories.Select(c => c.Name));
-        Assert.True(db.HasCategory("Work"));
+        Assert.Equal(new[] { "Logins", "Mail" }, db.Categories.Select(c => c.Name));
+        Assert.Equal("Work", db.GetCategory(mail).Children.Single().Name);
+        Assert.True(db.HasCategory("Mail"));
         Assert.Equal(mail, Convert.ToInt32(Scalar("SELECT ParentId FROM Groups WHERE ID=" + work)));
 
         db.UpdateCategory(mail, "Email", "tip");
@@ -168,18 +169,27 @@ public class VaultTests
     [Fact]
     public void CloseAppendsTheRescueDataAndOpenRemovesIt()
     {
+        const string question = "What was the name of the street where you lived when you were ten years old, and what was the number of the house you lived in back then?";
         var db = NewVault();
-        db.AddRecord(0, "kept", "", "", "", "", "", "", "");
+        db.Question = question;
+        var mail = db.AddCategory("Mail", "", 0);
+        db.AddRecord(mail, "kept", "", "", "", "", "", "", "");
+        db.AddRecord(0, "binned", "", "", "", "", "", "", "");
+        db.MoveRecordToBin(db.GetLastRecord().Id);
+        var bin = db.DeletedID;
         db.Close(false, true);
-        string password, email, question, answer;
-        var length = DatabaseDriver.ReadRescueData(out password, out email, out question, out answer, false);
-        Assert.True(length > 1);
-        Assert.Equal("me@example.com|Pet?|Rex", string.Join("|", email, question, answer));
+        string password, email, readQuestion, answer;
+        var length = DatabaseDriver.ReadRescueData(out password, out email, out readQuestion, out answer, false);
+        Assert.True(length > 256);
+        Assert.Equal("me@example.com|" + question + "|Rex", string.Join("|", email, readQuestion, answer));
         var withRescue = new FileInfo(File1).Length;
         Assert.True(db.Open(Password));
         Assert.Equal(withRescue - length, new FileInfo(File1).Length);
         Assert.Equal("me@example.com", db.RescueEmail);
-        Assert.Equal(1, db.GetTotalRecordCount());
+        Assert.Equal(2, db.GetTotalRecordCount());
+        // The bin is found again by its name, and only its records are left out.
+        Assert.Equal(bin, db.DeletedID);
+        Assert.Equal(new[] { "kept" }, Titles(db));
         db.Close();
     }
 

@@ -32,7 +32,7 @@ using CryptoTools = Util.CryptoTools;
 
         private static string GetBackupFile()
         {
-            var datapath = Path.Combine(LocalAppData, LabelSetup.LabelNameNoSpace + "");
+            var datapath = Path.Combine(LocalAppData, LabelSetup.LabelNameNoSpace + "ManagerBackup");
             if (!Directory.Exists(datapath))
                 Directory.CreateDirectory(datapath);
             return Path.Combine(LocalAppData, LabelSetup.LabelNameNoSpace + "ManagerBackup\\" + LabelSetup.LabelNameNoSpace + "Manager.pwd");
@@ -171,7 +171,7 @@ using CryptoTools = Util.CryptoTools;
 
         public List<Category> GetCategoryList()
         {
-            _command.CommandText = "SELECT id,Name,Email,PassOk FROM 'Groups'";
+            _command.CommandText = "SELECT id,Name,Email,PassOk,ParentId FROM 'Groups'";
             SQLiteDataReader reader = _command.ExecuteReader();
             List<Category> cl = new List<Category>();
 
@@ -357,7 +357,8 @@ using CryptoTools = Util.CryptoTools;
                 this._database = new SQLiteConnection(connectionString);
                 this._database.Open();
                 this._command = this._database.CreateCommand();
-                this._command.CommandText = "select * from Data";
+                this._command.CommandText = "SELECT id FROM 'Groups' WHERE Name=@name";
+                AddParameter(this._command, "@name", _tableGroup);
                 var dataCount = this._command.ExecuteScalar();
 
                 this._password = password;
@@ -371,7 +372,7 @@ using CryptoTools = Util.CryptoTools;
             {
                 _activeDatabaseFile = file;
                 Close(skipInfo, false);
-                return password == String.Empty;
+                return false;
             }
         }
 
@@ -433,6 +434,7 @@ using CryptoTools = Util.CryptoTools;
                                               parentId);
                     this._command.ExecuteNonQuery();
                     this._command.CommandText = String.Format("UPDATE 'Groups' SET IsCategory=0 WHERE id={0}", parentId);
+                    this._command.ExecuteNonQuery();
                 }
                 this._command.CommandText = "SELECT last_insert_rowid()";
                 categoryId = Convert.ToInt32(this._command.ExecuteScalar());
@@ -595,6 +597,7 @@ using CryptoTools = Util.CryptoTools;
 
                 //Set Category empty
                 _command.CommandText = String.Format("UPDATE 'Groups' SET isCategory=0 WHERE id={0}", categoryId);
+                _command.ExecuteNonQuery();
             }
             catch (Exception ex) { Logger.Write(ex.Message, ex.StackTrace); throw; }
         }
@@ -887,7 +890,7 @@ using CryptoTools = Util.CryptoTools;
             using (var fs = new FileStream(_activeDatabaseFile, FileMode.Append, FileAccess.Write))
             {
                 fs.Write(byteArray, 0, byteArray.Length);
-                fs.WriteByte((byte)byteArray.Length);
+                fs.Write(BitConverter.GetBytes(byteArray.Length), 0, sizeof(int));
             }
         }
 
@@ -909,12 +912,14 @@ using CryptoTools = Util.CryptoTools;
             {
                 using (var fs = new FileStream(DatabaseFile, FileMode.Open, FileAccess.ReadWrite))
                 {
-                    fs.Seek(-1, SeekOrigin.End);
-                    infoLength = fs.ReadByte();
+                    fs.Seek(-sizeof(int), SeekOrigin.End);
+                    var lengthBytes = new byte[sizeof(int)];
+                    fs.Read(lengthBytes, 0, sizeof(int));
+                    infoLength = BitConverter.ToInt32(lengthBytes, 0);
                     if (infoLength <= 0)
                         return 0;
 
-                    fs.Seek(-infoLength - 1, SeekOrigin.End);
+                    fs.Seek(-infoLength - sizeof(int), SeekOrigin.End);
                     var byteArray = new byte[infoLength];
                     fs.Read(byteArray, 0, infoLength);
                     var data = Encoding.UTF8.GetString(byteArray);
@@ -922,13 +927,13 @@ using CryptoTools = Util.CryptoTools;
                     if (strData.Length < 2)
                         return 0;
                     if (removeInfo)
-                        fs.SetLength(fs.Length - (infoLength + 1));
+                        fs.SetLength(fs.Length - (infoLength + sizeof(int)));
                 }
                 password = CryptoTools.Crypto.DecryptStringAes(strData[0]);
                 email = CryptoTools.Crypto.DecryptStringAes(strData[1]);
                 question = CryptoTools.Crypto.DecryptStringAes(strData[2]);
                 answer = CryptoTools.Crypto.DecryptStringAes(strData[3]);
-                return infoLength + 1;
+                return infoLength + sizeof(int);
             }
             catch (Exception)
             {
