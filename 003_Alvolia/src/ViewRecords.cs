@@ -231,19 +231,17 @@ namespace Alvolia
                 string filename = GetFileName(type);
                 if (filename == null) return;
                 if (File.Exists(filename))
-                {
                     DeleteSerializedFile(filename);
 
-                    DESCryptoServiceProvider TripleDESKey = Crypto.DesCryptoServiceProvider;
+                DESCryptoServiceProvider TripleDESKey = Crypto.DesCryptoServiceProvider;
 
-                    using (Stream stream = File.Open(filename, FileMode.Create))
+                using (Stream stream = File.Open(filename, FileMode.Create))
+                {
+                    using (CryptoStream cryptoStream = new CryptoStream(stream, TripleDESKey.CreateEncryptor(TripleDESKey.Key, TripleDESKey.IV),
+                        CryptoStreamMode.Write))
                     {
-                        using (CryptoStream cryptoStream = new CryptoStream(stream, TripleDESKey.CreateEncryptor(TripleDESKey.Key, TripleDESKey.IV),
-                            CryptoStreamMode.Write))
-                        {
-                            var serializer = new BinaryFormatter();
-                            serializer.Serialize(cryptoStream, list);
-                        }
+                        var serializer = new BinaryFormatter();
+                        serializer.Serialize(cryptoStream, list);
                     }
                 }
             }

@@ -297,6 +297,11 @@ public class ScannerTests
         ViewRecords.RunHistScannerList = null;
         ViewRecords.LoadFromFile(ViewRecords.ScannerType.RunHistScanner);
         Assert.Equal(engine.RunHistScanner.Records.Select(r => r.Title + r.Value), ViewRecords.RunHistScannerList.Select(r => r.Title + r.Value));
+        // On a first run there is no file yet: Save makes it.
+        ViewRecords.DeleteSerializedFile(engine.RunHistScanner.SerializeFileName);
+        Assert.True(ViewRecords.Save(engine));
+        ViewRecords.LoadFromFile(ViewRecords.ScannerType.RunHistScanner);
+        Assert.Equal(2, ViewRecords.RunHistScannerList.Count);
     }
 
     [Fact]
