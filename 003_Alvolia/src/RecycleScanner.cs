@@ -63,9 +63,10 @@ namespace Alvolia
         public override bool Analyse()
         {
             base.Analyse();
+            Folder folder = null;
             try
             {
-                Folder folder = GetRecycleBinFolder();
+                folder = GetRecycleBinFolder();
                 FolderItems items = folder.Items();
                 string text = string.Empty;
                 // Items, No, totalSize and records are not reset here, so calling Analyse twice
@@ -94,28 +95,28 @@ namespace Alvolia
                     LocalRecords item2 = new LocalRecords(ToString(), text);
                     records.Add(item2);
                 }
-                // Release is skipped if an exception happens during the loop above.
-                Marshal.ReleaseComObject(folder);
                 Helper.WriteLog(string.Format("Items: {0}", Count));
             }
             catch (Exception ex)
             {
                 Logger.Write("RecycleScanner.Analyse", ex.Message);
             }
+            finally
+            {
+                if (folder != null) Marshal.ReleaseComObject(folder);
+            }
             return true;
         }
         /// <summary>
-        /// A file, or a folder the shell reports as non-zero, is measured on disk. Otherwise the
-        /// shell's own size is used, and if that is missing the folder's children are summed
-        /// recursively. Links always count as 0, and any failure yields 0 or the partial sum.
+        /// A file is measured on disk. A folder takes the shell's own size, and if that is missing
+        /// the folder's children are summed recursively. Links always count as 0, and any failure
+        /// yields 0 or the partial sum.
         /// </summary>
         private long GetItemSize(FolderItem item)
         {
             try
             {
-                // A folder path makes FileInfo.Length throw, so a folder with a non-zero shell
-                // size lands in the catch and returns 0.
-                if (!item.IsFolder || item.Size != 0L)
+                if (!item.IsFolder)
                 {
                     FileInfo fileInfo = new FileInfo(item.Path);
                     return fileInfo.Length;
@@ -133,7 +134,7 @@ namespace Alvolia
                 {
                     return 0L;
                 }
-                if (item.Type.ToLower().Contains("folder") || item.Type.ToLower().Contains("file") || item.Size > 0L)
+                if ((item.Type.ToLower().Contains("folder") || item.Type.ToLower().Contains("file")) && item.Size > 0L)
                 {
                     return item.Size;
                 }
@@ -163,8 +164,8 @@ namespace Alvolia
         }
         public override int Count { get { return No; } }
         /// <summary>
-        /// Always returns 0 and clears the count and records, even if emptying failed. Items and
-        /// totalSize are left as they are.
+        /// Always returns 0 and clears the count, records, Items and totalSize, even if emptying
+        /// failed.
         /// </summary>
         public override int Delete()
         {
@@ -205,6 +206,8 @@ namespace Alvolia
             }
             No = 0;
             records.Clear();
+            Items.Clear();
+            totalSize = 0;
             return 0;
         }
         public static string GetSerializeName { get { return SerializeName(Helper.DocumentsFolder, "RECYCLEBIN.SER"); } }
