@@ -33,21 +33,21 @@ namespace Alvolia
 
             var result1 = AnalyseLocal(Environment.GetEnvironmentVariable("appdata") + Resources.SkypeLocalFolder, tooTempSqlFileForQuery);
 
-            bool result2 = false;
-            bool result3 = false;
+            bool result2 = result1;
+            bool result3 = result1;
             string dataFolder = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), Resources.skype_LocalFolder);
             if (Directory.Exists(dataFolder))
             {
                 foreach (var dataFolderName in Directory.GetDirectories(dataFolder, "data*", SearchOption.TopDirectoryOnly))
                 {
                     string folder = Path.Combine(dataFolderName, Resources.skype_ProfileFolder);
-                    result2 = AnalyseNew(folder, tooTempSqlFileForQuery);
-                    result3 = AnalyseNew2(folder, tooTempSqlFileForQuery);
+                    result2 = result3 && AnalyseNew(folder, tooTempSqlFileForQuery);
+                    result3 = result2 && AnalyseNew2(folder, tooTempSqlFileForQuery);
                 }
             }
 
             Helper.WriteLog(String.Format(Resources.SkypeScanner_Analyse_Skype__0__records_found, Count));
-            return result1 || result2 || result3;
+            return result1 && result2 && result3;
         }
 
         private bool AnalyseLocal(string folder, string testResult)
@@ -181,7 +181,7 @@ namespace Alvolia
                             {
                                 while (reader.Read())
                                 {
-                                    if (reader["picture"] != null)
+                                    if (!(reader["picture"] is DBNull))
                                     {
                                         Chats.Add(new Chat("Account", "", DateTime.Now, Resources.Skype));
                                         FoundProfiles.AddIfUnique(file);
