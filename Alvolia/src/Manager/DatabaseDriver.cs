@@ -39,8 +39,8 @@ using CryptoTools = Util.CryptoTools;
         }
 
         private string _password;
-        private readonly string _tableToolTipNode;
-        private readonly string _tableGroup;
+        private readonly string _binTooltip;
+        private readonly string _binName;
         private static readonly CryptoTools.Crypto Crypto = new CryptoTools.Crypto(4018);
         private static string[] _categorys;
 
@@ -105,8 +105,8 @@ using CryptoTools = Util.CryptoTools;
         public DatabaseDriver(string[] categorys,string groupDeleted,string toolTipNodeDeleted)
         {
 			_categorys = categorys;
-			_tableGroup = groupDeleted;
-			_tableToolTipNode = toolTipNodeDeleted;
+			_binName = groupDeleted;
+			_binTooltip = toolTipNodeDeleted;
         }
 
         #endregion
@@ -199,7 +199,7 @@ using CryptoTools = Util.CryptoTools;
             return cl;
         }
 
-        private void UpdateCategotryTree()
+        private void UpdateCategoryTree()
         {
             if (_categories == null)
                 this._categories = new List<Category>();
@@ -235,7 +235,7 @@ using CryptoTools = Util.CryptoTools;
                 AddParameter(this._command, "@name", name);
                 AddParameter(this._command, "@tooltip", tooltip);
                 this._command.ExecuteNonQuery();
-                UpdateCategotryTree();
+                UpdateCategoryTree();
             }
             catch (Exception exp) { Logger.Write(exp.Message, exp.StackTrace); throw; }
         }
@@ -250,7 +250,7 @@ using CryptoTools = Util.CryptoTools;
                 AddParameter(this._command, "@name", name);
                 AddParameter(this._command, "@tooltip", tooltip);
                 this._command.ExecuteNonQuery();
-                UpdateCategotryTree();
+                UpdateCategoryTree();
             }
             catch (Exception exp) { Logger.Write(exp.Message, exp.StackTrace); throw; }
         }
@@ -262,16 +262,16 @@ using CryptoTools = Util.CryptoTools;
                 _command.CommandText = parentId != 0 ? string.Format("UPDATE 'Groups' SET ParentId={0} WHERE id={1}", parentId, categoryId) : String.Format("UPDATE 'Groups' SET ParentId=NULL WHERE id={0}", categoryId);
                 _command.ExecuteNonQuery();
 
-                this.UpdateCategotryTree();
+                this.UpdateCategoryTree();
             }
             catch (Exception exp) { Logger.Write(exp.Message, exp.StackTrace); throw; }
         }
 
-        private void BuildCategoryTree(List<Category> categores, int i)
+        private void BuildCategoryTree(List<Category> categories, int i)
         {
-            if (i == categores.Count)
+            if (i == categories.Count)
                 return;
-			Category c = categores[i];
+			Category c = categories[i];
 			
             if (c.ParentId == 0)
             {
@@ -279,7 +279,7 @@ using CryptoTools = Util.CryptoTools;
             }
             else
             {
-                foreach (Category a in categores)
+                foreach (Category a in categories)
                 {
                     if (c.ParentId == a.Id)
                     {
@@ -289,7 +289,7 @@ using CryptoTools = Util.CryptoTools;
                     }
                 }
             }
-            BuildCategoryTree(categores, i + 1);
+            BuildCategoryTree(categories, i + 1);
         }
 
         private void MakeBackup()
@@ -358,14 +358,14 @@ using CryptoTools = Util.CryptoTools;
                 this._database.Open();
                 this._command = this._database.CreateCommand();
                 this._command.CommandText = "SELECT id FROM 'Groups' WHERE Name=@name";
-                AddParameter(this._command, "@name", _tableGroup);
-                var dataCount = this._command.ExecuteScalar();
+                AddParameter(this._command, "@name", _binName);
+                var binId = this._command.ExecuteScalar();
 
                 this._password = password;
                 _activeDatabaseFile = file;
 
-                this._deletedId = (dataCount != DBNull.Value) ? Convert.ToInt32(dataCount) : 0;
-                UpdateCategotryTree();
+                this._deletedId = (binId != DBNull.Value) ? Convert.ToInt32(binId) : 0;
+                UpdateCategoryTree();
                 return true;
             }
             catch (Exception)
@@ -439,7 +439,7 @@ using CryptoTools = Util.CryptoTools;
                 this._command.CommandText = "SELECT last_insert_rowid()";
                 categoryId = Convert.ToInt32(this._command.ExecuteScalar());
 
-                this.UpdateCategotryTree();
+                this.UpdateCategoryTree();
 
             }
             catch (Exception ex) { Logger.Write(ex.Message, ex.StackTrace); return -1; }
@@ -492,7 +492,7 @@ using CryptoTools = Util.CryptoTools;
                 
                 if (categoryId == _deletedId) _deletedId = 0;
 
-                this.UpdateCategotryTree();
+                this.UpdateCategoryTree();
             }
             catch (Exception ex) { Logger.Write(ex.Message, ex.StackTrace); }
         }
@@ -572,7 +572,7 @@ using CryptoTools = Util.CryptoTools;
 
                 _command.ExecuteNonQuery();
 
-                UpdateCategotryTree();
+                UpdateCategoryTree();
 
             }
             catch (Exception ex) { Logger.Write(ex.Message, ex.StackTrace); throw;}
@@ -615,8 +615,8 @@ using CryptoTools = Util.CryptoTools;
                     //Create new category and set it to _deletedId
                     _command.CommandText = "INSERT INTO 'Groups'(Name,Email) VALUES(@name,@tooltip)";
                     _command.Parameters.Clear();
-                    AddParameter(_command, "@name", _tableGroup);
-                    AddParameter(_command, "@tooltip", _tableToolTipNode);
+                    AddParameter(_command, "@name", _binName);
+                    AddParameter(_command, "@tooltip", _binTooltip);
                     _command.ExecuteNonQuery();
                     _command.CommandText = "SELECT last_insert_rowid()";
                     var rowId = _command.ExecuteScalar();
@@ -641,7 +641,7 @@ using CryptoTools = Util.CryptoTools;
                     //Create new category and set it to _deletedId
                     _command.CommandText = "INSERT INTO 'Groups'(Name) VALUES(@name)";
                     _command.Parameters.Clear();
-                    AddParameter(_command, "@name", _tableGroup);
+                    AddParameter(_command, "@name", _binName);
                     _command.ExecuteNonQuery();
                     _command.CommandText = "SELECT last_insert_rowid()";
                     var rowId = _command.ExecuteScalar();
@@ -656,7 +656,7 @@ using CryptoTools = Util.CryptoTools;
         public void BeginReadFromCategory(int categoryId)
          {
              if (categoryId == 0)
-                 _command.CommandText = String.Format("select Data.id,Title,login,email,password,url,about,createdate,changedate,dataid,UserfieldId,PassfieldId from Data");
+                 _command.CommandText = "select Data.id,Title,login,email,password,url,about,createdate,changedate,dataid,UserfieldId,PassfieldId from Data";
              else
                  _command.CommandText = String.Format("select Data.id,Title,login,email,password,url,about,createdate,changedate,dataid,UserfieldId,PassfieldId from Data where DataId={0}", categoryId);
 
@@ -769,14 +769,14 @@ using CryptoTools = Util.CryptoTools;
             Category ret = null;
             foreach (var c in _categories)
             {
-                _searchRec(id, c, ref ret);
+                SearchCategory(id, c, ref ret);
                 if (ret != null)
                     break;
             }
             return ret;
         }
 
-        private void _searchRec(int id, Category search, ref Category result)
+        private void SearchCategory(int id, Category search, ref Category result)
         {
             if (search == null)
                 return;
@@ -793,7 +793,7 @@ using CryptoTools = Util.CryptoTools;
                     result = cat;
                     return;
                 }
-                _searchRec(id, cat, ref result);
+                SearchCategory(id, cat, ref result);
             }
         }
 
@@ -819,7 +819,7 @@ using CryptoTools = Util.CryptoTools;
 
         public int GetRecordCount(Category category, bool includeSubcategories)
         {
-            var ret = reader(category.Id);
+            var ret = CountRecords(category.Id);
             //get child records too
             if (includeSubcategories)
             {
@@ -837,10 +837,10 @@ using CryptoTools = Util.CryptoTools;
                 return GetTotalRecordCount();
             if (includeSubcategories)
                 return GetRecordCount(GetCategory(categoryId), true);
-            return reader(categoryId);
+            return CountRecords(categoryId);
         }
 
-        private int reader(int categoryId)
+        private int CountRecords(int categoryId)
         {
             try
             {
