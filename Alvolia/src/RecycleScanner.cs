@@ -68,14 +68,14 @@ namespace Alvolia
             {
                 folder = GetRecycleBinFolder();
                 FolderItems items = folder.Items();
-                string text = string.Empty;
+                string path = string.Empty;
                 // Items, No, totalSize and records are not reset here, so calling Analyse twice
                 // without Clear or Delete adds the bin's contents a second time.
                 foreach (FolderItem2 folderItem in items)
                 {
-                    text = folderItem.Path;
-                    long num = GetItemSize(folderItem);
-                    FileItem item = new FileItem(text, num, folderItem.IsFolder);
+                    path = folderItem.Path;
+                    long size = GetItemSize(folderItem);
+                    FileItem item = new FileItem(path, size, folderItem.IsFolder);
                     Items.Add(item);
                     No++;
                     // Stopping at this point leaves the current item in Items and counted in No,
@@ -91,9 +91,9 @@ namespace Alvolia
                         // attached, so a bin with 500 items costs at least 5 seconds.
                         Thread.Sleep(10);
                     }
-                    totalSize += num;
-                    LocalRecords item2 = new LocalRecords(ToString(), text);
-                    records.Add(item2);
+                    totalSize += size;
+                    LocalRecords record = new LocalRecords(ToString(), path);
+                    records.Add(record);
                 }
                 Helper.WriteLog(string.Format("Items: {0}", Count));
             }
@@ -127,7 +127,7 @@ namespace Alvolia
                 Console.WriteLine(ex.Message);
                 return 0L;
             }
-            long num = 0L;
+            long size = 0L;
             try
             {
                 if (item.IsLink)
@@ -140,14 +140,14 @@ namespace Alvolia
                 }
                 foreach (FolderItem2 folderItem in ((Folder)item.GetFolder).Items())
                 {
-                    num += GetItemSize(folderItem);
+                    size += GetItemSize(folderItem);
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
-            return num;
+            return size;
         }
         /// <summary>
         /// Late-bound Shell.Application is asked for the shell namespace with special folder id 10,
@@ -174,10 +174,10 @@ namespace Alvolia
                 // No drive path, so the bin is emptied on all drives, with no prompt, progress
                 // window or sound. A non-zero HRESULT falls back to removing the system drive's
                 // recycle folder through cmd.
-                uint num = (uint)RecycleScanner.SHEmptyRecycleBin(IntPtr.Zero, null, RecycleFlags.NoConfirmation | RecycleFlags.NoProgressUI | RecycleFlags.NoSound);
-                if (num != 0u)
+                uint hresult = (uint)RecycleScanner.SHEmptyRecycleBin(IntPtr.Zero, null, RecycleFlags.NoConfirmation | RecycleFlags.NoProgressUI | RecycleFlags.NoSound);
+                if (hresult != 0u)
                 {
-                    Logger.Write(string.Format("ShEmptyRecycleBin: Error {0}", Convert.ToString(num)), false);
+                    Logger.Write(string.Format("ShEmptyRecycleBin: Error {0}", Convert.ToString(hresult)), false);
                     ProcessStartInfo startInfo = new ProcessStartInfo
                     {
                         Arguments = "/C RD /S /Q %systemdrive%\\$Recycle.bin",

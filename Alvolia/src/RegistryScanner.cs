@@ -39,15 +39,15 @@ namespace Alvolia
 					if (registryKey != null)
 					{
 						string[] valueNames = registryKey.GetValueNames();
-						foreach (string text in valueNames)
+						foreach (string valueName in valueNames)
 						{
-							if (!ExcludedList.Contains(text))
+							if (!ExcludedList.Contains(valueName))
 							{
 								No++;
 								// The RegistryKey is formatted through its ToString, which gives
 								// the full key name, so a record looks like
 								// "HKEY_CURRENT_USER\...\RunMRU\a".
-								string data = string.Format("{0}\\{1}", registryKey, text);
+								string data = string.Format("{0}\\{1}", registryKey, valueName);
 								LocalRecords item = new LocalRecords(ToString(), data);
 								Records.Add(item);
 								if (!OnItemCollected(No))
@@ -68,7 +68,7 @@ namespace Alvolia
 		/// </summary>
 		public override int Delete()
 		{
-			int num = 0;
+			int deleted = 0;
 			try
 			{
 				foreach (string name in Keys)
@@ -78,12 +78,12 @@ namespace Alvolia
 						if (registryKey != null)
 						{
 							string[] valueNames = registryKey.GetValueNames();
-							foreach (string name2 in valueNames)
+							foreach (string valueName in valueNames)
 							{
 								try
 								{
-									registryKey.DeleteValue(name2);
-									num++;
+									registryKey.DeleteValue(valueName);
+									deleted++;
 								}
 								catch (Exception ex)
 								{
@@ -100,7 +100,7 @@ namespace Alvolia
 			}
 			No = 0;
 			Records.Clear();
-			return num;
+			return deleted;
 		}
 		public override int Count { get { return No; } }
 		public override void Clear()

@@ -121,37 +121,37 @@ namespace Alvolia
 				{
 					return Helper.NoInfo;
 				}
-				int num = 0;
-				int num2 = 0;
-				int num3 = 0;
-				int num4 = 0;
-				int num5 = 0;
-				int num6 = 0;
+				int userPass = 0;
+				int browser = 0;
+				int profile = 0;
+				int imHist = 0;
+				int cookies = 0;
+				int localFiles = 0;
 				if (this.userPassCount > 0)
 				{
-					num = this.userPassCount;
+					userPass = this.userPassCount;
 				}
 				if (this.browserCount > 0)
 				{
-					num2 = this.browserCount;
+					browser = this.browserCount;
 				}
 				if (this.profileCount > 0)
 				{
-					num3 = this.profileCount;
+					profile = this.profileCount;
 				}
 				if (this.imHistCount > 0)
 				{
-					num4 = this.imHistCount;
+					imHist = this.imHistCount;
 				}
 				if (this.cookieCount > 0)
 				{
-					num5 = this.cookieCount;
+					cookies = this.cookieCount;
 				}
 				if (this.localFilesCount > 0)
 				{
-					num6 = this.localFilesCount;
+					localFiles = this.localFilesCount;
 				}
-				return Convert.ToString(num + num2 + num3 + num4 + num5 + num6);
+				return Convert.ToString(userPass + browser + profile + imHist + cookies + localFiles);
 			}
 		}
 		public bool NothingScanned
