@@ -29,9 +29,9 @@ namespace Alvolia
             base.Analyse();
             FoundFiles.Clear();
             
-            string tooTempSqlFileForQuery = PathExtensions.GetTempFileName(Path.GetTempPath(), MethodBase.GetCurrentMethod());
+            string tempFile = PathExtensions.GetTempFileName(Path.GetTempPath(), MethodBase.GetCurrentMethod());
 
-            var result1 = AnalyseLocal(Environment.GetEnvironmentVariable("appdata") + Resources.SkypeLocalFolder, tooTempSqlFileForQuery);
+            var result1 = AnalyseLocal(Environment.GetEnvironmentVariable("appdata") + Resources.SkypeLocalFolder, tempFile);
 
             bool result2 = result1;
             bool result3 = result1;
@@ -41,8 +41,8 @@ namespace Alvolia
                 foreach (var dataFolderName in Directory.GetDirectories(dataFolder, "data*", SearchOption.TopDirectoryOnly))
                 {
                     string folder = Path.Combine(dataFolderName, Resources.skype_ProfileFolder);
-                    result2 = result3 && AnalyseNew(folder, tooTempSqlFileForQuery);
-                    result3 = result2 && AnalyseNew2(folder, tooTempSqlFileForQuery);
+                    result2 = result3 && AnalyseNew(folder, tempFile);
+                    result3 = result2 && AnalyseNewProfiles(folder, tempFile);
                 }
             }
 
@@ -50,7 +50,7 @@ namespace Alvolia
             return result1 && result2 && result3;
         }
 
-        private bool AnalyseLocal(string folder, string testResult)
+        private bool AnalyseLocal(string folder, string tempFile)
         {
             if (!Directory.Exists(folder)) return true;
 
@@ -60,10 +60,10 @@ namespace Alvolia
                 {
                     foreach (string file in Directory.GetFiles(subfolder, Resources.SkypeDBName))
                     {
-                        File.Copy(file, testResult, true);
-                        File.SetAttributes(testResult, FileAttributes.Temporary);
+                        File.Copy(file, tempFile, true);
+                        File.SetAttributes(tempFile, FileAttributes.Temporary);
 
-                        using (SQLiteConnection conn = CreateLocalConnection(testResult))
+                        using (SQLiteConnection conn = CreateLocalConnection(tempFile))
                         {
                             using (SQLiteCommand cmd = conn.CreateCommand())
                             {
@@ -73,8 +73,8 @@ namespace Alvolia
                                 {
                                     while (reader.Read())
                                     {
-                                        int? result = reader[Resources.aFLAGS_BITMASK].IntOrNull();
-                                        if (result != null && result.Value != 1)
+                                        int? flags = reader[Resources.aFLAGS_BITMASK].IntOrNull();
+                                        if (flags != null && flags.Value != 1)
                                         {
                                             string message = (string)reader[Resources.aNAME];
                                             string author = reader[Resources.aAUTHOR] is DBNull ? String.Empty : (string)reader[Resources.aAUTHOR];
@@ -92,7 +92,7 @@ namespace Alvolia
                             }
                         }
                     }
-                    if (!AnalyseLocal(subfolder, testResult)) return false;
+                    if (!AnalyseLocal(subfolder, tempFile)) return false;
                 }
             }
             catch (Exception e)
@@ -101,13 +101,13 @@ namespace Alvolia
             }
             finally
             {
-                FileOperation.SilentDelete(testResult);
+                FileOperation.SilentDelete(tempFile);
             }
 
             return true;
         }
 
-        private bool AnalyseNew(string folder, string testResult)
+        private bool AnalyseNew(string folder, string tempFile)
         {
             if (!Directory.Exists(folder)) return true;
 
@@ -115,10 +115,10 @@ namespace Alvolia
             {
                 foreach (string file in Directory.GetFiles(folder, Resources.SkypeMainDBName, SearchOption.AllDirectories))
                 {
-                    File.Copy(file, testResult, true);
-                    File.SetAttributes(testResult, FileAttributes.Temporary);
+                    File.Copy(file, tempFile, true);
+                    File.SetAttributes(tempFile, FileAttributes.Temporary);
 
-                        using (SQLiteConnection conn = CreateLocalConnection(testResult))
+                        using (SQLiteConnection conn = CreateLocalConnection(tempFile))
                         {
                             using (SQLiteCommand cmd = conn.CreateCommand())
                             {
@@ -128,8 +128,8 @@ namespace Alvolia
                                 {
                                     while (reader.Read())
                                     {
-                                        int? result = reader[Resources.aBODY_TRUNCATED].IntOrNull();
-                                        if (result != null && result.Value != 1)
+                                        int? truncated = reader[Resources.aBODY_TRUNCATED].IntOrNull();
+                                        if (truncated != null && truncated.Value != 1)
                                         {
                                             string message = (string)reader[Resources.aBODY_XML];
                                             string author = reader[Resources.aAUTHOR] is DBNull ? String.Empty : (string)reader[Resources.aAUTHOR];
@@ -154,13 +154,13 @@ namespace Alvolia
             }
             finally
             {
-                FileOperation.SilentDelete(testResult);
+                FileOperation.SilentDelete(tempFile);
             }
 
             return true;
         }
         
-        private bool AnalyseNew2(string folder, string testResult)
+        private bool AnalyseNewProfiles(string folder, string tempFile)
         {
             if (!Directory.Exists(folder)) return true;
 
@@ -168,10 +168,10 @@ namespace Alvolia
             {
                 foreach (string file in Directory.GetFiles(folder, Resources.SkypeProfileDBName, SearchOption.AllDirectories))
                 {
-                    File.Copy(file, testResult, true);
-                    File.SetAttributes(testResult, FileAttributes.Temporary);
+                    File.Copy(file, tempFile, true);
+                    File.SetAttributes(tempFile, FileAttributes.Temporary);
 
-                    using (SQLiteConnection conn = CreateLocalConnection(testResult))
+                    using (SQLiteConnection conn = CreateLocalConnection(tempFile))
                     {
                         using (SQLiteCommand cmd = conn.CreateCommand())
                         {
@@ -200,7 +200,7 @@ namespace Alvolia
             }
             finally
             {
-                FileOperation.SilentDelete(testResult);
+                FileOperation.SilentDelete(tempFile);
             }
 
             return true;

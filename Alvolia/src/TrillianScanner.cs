@@ -26,12 +26,12 @@ namespace Alvolia
             base.Analyse();
             FoundFiles.Clear();
 
-            var yResult = AnalyseLocal(Environment.GetEnvironmentVariable("appdata") + Resources.TrillianLocalFolder);
+            var result = AnalyseLocal(Environment.GetEnvironmentVariable("appdata") + Resources.TrillianLocalFolder);
 
 
             Helper.WriteLog(String.Format(Resources.SkypeScanner_Analyse_Trillian__0__records_found, Count));
 
-            return yResult;
+            return result;
         }
         /// <summary>
         /// Returns number of lines.
@@ -46,9 +46,9 @@ namespace Alvolia
                 File.SetAttributes(tmpFileName, FileAttributes.Temporary);
 
                 var lines = File.ReadAllLines(tmpFileName);
-                foreach (string t in lines)
+                foreach (string line in lines)
                 {
-                    if (!t.StartsWith("[") && !t.StartsWith("Trillian"))
+                    if (!line.StartsWith("[") && !line.StartsWith("Trillian"))
                     {
                         result++;
                     }
@@ -63,10 +63,10 @@ namespace Alvolia
 
                 Logger.Write(String.Format("Found {0} processes", processes.Count), true);
 
-                foreach (Process t1 in processes)
+                foreach (Process process in processes)
                 {
-                    Logger.Write(String.Format("Unlocking {0} {1}", t1.ProcessName, t1.Id), false);
-                    t1.Close();
+                    Logger.Write(String.Format("Unlocking {0} {1}", process.ProcessName, process.Id), false);
+                    process.Close();
                 }
             }
             catch (Exception e)
@@ -119,11 +119,11 @@ namespace Alvolia
             {
                 if (File.Exists(file))
                 {
-                    int a = CountLines(file);
+                    int lines = CountLines(file);
                     try
                     {
                         File.Delete(file);
-                        result += a;
+                        result += lines;
                     }
                     catch (IOException e)
                     {
@@ -157,7 +157,7 @@ namespace Alvolia
                             Logger.Write("Deleting " + file, true);
                             File.Delete(file);
                             Logger.Write(String.Format("Successfully deleted {0}", file), true);
-                            result += a;
+                            result += lines;
                         }
                         catch (Exception ex)
                         {
