@@ -127,7 +127,7 @@ namespace Alvolia
                 string filename = GetFileName(type);
                 if (filename == null) return;
 
-                DESCryptoServiceProvider TripleDESKey = Crypto.DesCryptoServiceProvider;
+                DESCryptoServiceProvider desProvider = Crypto.DesCryptoServiceProvider;
 
                 switch (type)
                 {
@@ -167,16 +167,14 @@ namespace Alvolia
                 {
                     using (Stream stream = File.OpenRead(filename))
                     {
-                        using (CryptoStream cryptoStream = new CryptoStream(stream, TripleDESKey.CreateDecryptor(TripleDESKey.Key, TripleDESKey.IV),
+                        using (CryptoStream cryptoStream = new CryptoStream(stream, desProvider.CreateDecryptor(desProvider.Key, desProvider.IV),
                             CryptoStreamMode.Read))
                         {
                             var deserializer = new BinaryFormatter();
                             stream.Position = 0;
                             foreach (LocalRecords record in (List<LocalRecords>)deserializer.Deserialize(cryptoStream))
                             {
-                                string textEncrypted = record.Title;
-                                string valueEncrypted = record.Value;
-                                LocalRecords lr = new LocalRecords(textEncrypted, valueEncrypted);
+                                LocalRecords lr = new LocalRecords(record.Title, record.Value);
                                 switch (type)
                                 {
                                     case ScannerType.RecycleScanner:
@@ -233,11 +231,11 @@ namespace Alvolia
                 if (File.Exists(filename))
                     DeleteSerializedFile(filename);
 
-                DESCryptoServiceProvider TripleDESKey = Crypto.DesCryptoServiceProvider;
+                DESCryptoServiceProvider desProvider = Crypto.DesCryptoServiceProvider;
 
                 using (Stream stream = File.Open(filename, FileMode.Create))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream(stream, TripleDESKey.CreateEncryptor(TripleDESKey.Key, TripleDESKey.IV),
+                    using (CryptoStream cryptoStream = new CryptoStream(stream, desProvider.CreateEncryptor(desProvider.Key, desProvider.IV),
                         CryptoStreamMode.Write))
                     {
                         var serializer = new BinaryFormatter();
