@@ -29,7 +29,7 @@ namespace Alvolia
             var result = AnalyseLocal(Environment.GetEnvironmentVariable("appdata") + Resources.TrillianLocalFolder);
 
 
-            Helper.WriteLog(String.Format(Resources.SkypeScanner_Analyse_Trillian__0__records_found, Count));
+            Helper.WriteLog(String.Format(Resources.TrillianScanner_Analyse_Trillian__0__records_found, Count));
 
             return result;
         }

@@ -8,7 +8,7 @@ namespace Alvolia
     {
         public WindowsMediaScanner()
         {
-            Keys = new List<string>() { Resources.WPaths, Resources.WPath };
+            Keys = new List<string>() { Resources.MediaPlayerRecentFileList, Resources.MediaPlayerRecentUrlList };
         }
 
         public static string GetSerializeName

@@ -52,10 +52,10 @@ namespace Alvolia.Properties
         internal static string aBODY_TRUNCATED { get { return ResourceManager.GetString("aBODY_TRUNCATED", Culture); } }
         internal static string TrillianLocalFolder { get { return ResourceManager.GetString("TrillianLocalFolder", Culture); } }
         internal static string TrillianLogName { get { return ResourceManager.GetString("TrillianLogName", Culture); } }
-        internal static string WPaths { get { return ResourceManager.GetString("WPaths", Culture); } }
-        internal static string WPath { get { return ResourceManager.GetString("WPath", Culture); } }
+        internal static string MediaPlayerRecentFileList { get { return ResourceManager.GetString("MediaPlayerRecentFileList", Culture); } }
+        internal static string MediaPlayerRecentUrlList { get { return ResourceManager.GetString("MediaPlayerRecentUrlList", Culture); } }
         internal static string WindowsMediaScanner_ToString_WindowsMedia { get { return ResourceManager.GetString("WindowsMediaScanner_ToString_WindowsMedia", Culture); } }
         internal static string SkypeScanner_Analyse_Skype__0__records_found { get { return ResourceManager.GetString("SkypeScanner_Analyse_Skype__0__records_found", Culture); } }
-        internal static string SkypeScanner_Analyse_Trillian__0__records_found { get { return ResourceManager.GetString("SkypeScanner_Analyse_Trillian__0__records_found", Culture); } }
+        internal static string TrillianScanner_Analyse_Trillian__0__records_found { get { return ResourceManager.GetString("TrillianScanner_Analyse_Trillian__0__records_found", Culture); } }
     }
 }
