@@ -43,7 +43,7 @@ namespace DalleTec.UI
         /// The hex text and the colour parsed from it below give the same red, green and blue as
         /// the 248, 231, 62 used by RegisterButtonColor and OverlayThreats.
         /// </summary>
-        public static string ScreenBeforeCleanHtmlColor = "#f8e73e".ToLower();
+        public static string ScreenBeforeCleanHtmlColor = "#f8e73e";
         /// <summary>
         /// Static fields initialise in textual order. This line must stay below
         /// ScreenBeforeCleanHtmlColor, or it would read that string while it is still null.
